@@ -1,0 +1,111 @@
+using System;
+using System.IO;
+using System.Linq;
+using ServerStub;
+using UploadImg.Mode;
+using Xunit;
+
+namespace UploadImg.Tests
+{
+    /// <summary>Starts the stand-in server (stubs/ServerStub) on a fresh data folder for the tests that need it.</summary>
+    public class StubFixture : IDisposable
+    {
+        public readonly string Folder = TestFiles.NewFolder();
+
+        public StubFixture()
+        {
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data.json"), Path.Combine(Folder, "data.json"));
+            StubServer.Start(Folder);
+        }
+
+        public void Dispose()
+        {
+            StubServer.Stop();
+        }
+    }
+
+    [CollectionDefinition("server")]
+    public class ServerCollection : ICollectionFixture<StubFixture> { }
+
+    [Collection("server")]
+    public class ServerTests
+    {
+        private readonly StubFixture stub;
+
+        public ServerTests(StubFixture stub)
+        {
+            this.stub = stub;
+        }
+
+        [Fact]
+        public void AlbumList_Photographer_GetsHisAlbumsWithEndTime()
+        {
+            APPConst.userId = "101";
+            APPConst.userType = "";
+            CommonUtil.QueryAlbumByCameraUserId("3");
+            Assert.Equal(new[] { "1001", "1002" }, APPConst.TaskInfoList.Select(t => t.albumId));
+            Assert.Equal("春季运动会", APPConst.TaskInfoList[0].albumName);
+            Assert.Equal("2026-12-31 16:00:00", APPConst.TaskInfoList[0].EndTime);
+        }
+
+        [Fact]
+        public void AlbumList_PartnerTypes_GetThirdUserAlbumsWithoutLimit_OtherTypeGetsNone()
+        {
+            APPConst.userType = APPConst.UserType1;
+            APPConst.thirdUserId = "202";
+            APPConst.thirdUserType = APPConst.USER_TYPE_2;
+            CommonUtil.QueryAlbumByCameraUserId(APPConst.USER_TYPE_2);
+            Assert.Equal("2002", Assert.Single(APPConst.TaskInfoList).albumId);
+            Assert.Equal("无限制　　　", APPConst.TaskInfoList[0].EndTime);
+
+            CommonUtil.QueryAlbumByCameraUserId("5");
+            Assert.Empty(APPConst.TaskInfoList);
+        }
+
+        [Fact]
+        public void UpdateCheck_NewerVersionOffered_SameVersionNot_NoServerGivesError()
+        {
+            string newversion, verurl;
+            Assert.Equal("", CommonUtil.GetVersionUrl(APPConst.MainVM.Version, out newversion, out verurl));
+            Assert.Equal("1.0.1.0", newversion);
+            Assert.Equal("http://localhost:8000/download/UploadImg.zip", verurl);
+            Assert.Equal(verurl, File.ReadAllText(APPConst.PathNewExeLog));
+
+            Assert.Equal("", CommonUtil.GetVersionUrl("1.0.1.0", out newversion, out verurl));
+            Assert.Equal("", newversion);
+
+            string server = APPConst.timerbackendServer;
+            APPConst.timerbackendServer = "http://localhost:1";
+            try
+            {
+                Assert.Equal("error", CommonUtil.GetVersionUrl("1.0.0.0", out newversion, out verurl));
+            }
+            finally
+            {
+                APPConst.timerbackendServer = server;
+            }
+        }
+
+        [Fact]
+        public void UpdaterDownload_SavesTheBytes_MissingFileGivesFalse()
+        {
+            byte[] exe = Enumerable.Range(0, 5000).Select(i => (byte)i).ToArray();
+            File.WriteAllBytes(Path.Combine(stub.Folder, "downloads", APPConst.AutoUploadImgExe), exe);
+            string target = Path.Combine(APPConst.UserTempPath, APPConst.AutoUploadImgExe);
+            string url = APPConst.timerDownloadServer + "/" + APPConst.AutoUploadImgExe + "?" + DateTime.Now.ToString("yyyyMMddHHmmss");
+
+            Assert.True(CommonUtil.SaveFileFromUrl(target, url));
+            Assert.Equal(exe, File.ReadAllBytes(target));
+            Assert.False(CommonUtil.SaveFileFromUrl(target, APPConst.timerDownloadServer + "/missing.exe"));
+        }
+
+        [Fact]
+        public void WatermarkFetch_DownloadsTheAlbumsWatermarks()
+        {
+            APPConst.CurTaskinfo = new VM_TaskInfo { albumId = "1001" };
+            VM_ImgPage.GetInstance().GetWaterMarkInfoFromEvdevexSer();
+            Assert.Equal(new[] { "se", "nw" }, APPConst.WaterMarkInfoList.Select(w => w.watermarkImgLocation));
+            Assert.All(APPConst.WaterMarkInfoList, w => Assert.True(File.Exists(w.watermarkImgLocalPath)));
+        }
+    }
+}
