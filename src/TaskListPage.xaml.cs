@@ -68,6 +68,20 @@ namespace UploadImg
         }
 
         /// <summary>
+        /// 选择相册后打开其上传界面；重新设置数据源时（未选中）不处理
+        /// </summary>
+        private void listbox1_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            VM_TaskInfo task = listbox1.SelectedItem as VM_TaskInfo;
+            if (task == null)
+            {
+                return;
+            }
+            APPConst.CurTaskinfo = task;
+            this.NavigationService.Navigate(new UploadImgPage());
+        }
+
+        /// <summary>
         /// 获取指定类型的子级元素
         /// </summary>
         /// <typeparam name="T"></typeparam>

@@ -147,9 +147,11 @@ namespace UploadImg
             fs.Close();
             img.PhotoIdMD5 = md5str;
             img.ImgName = md5str;
-            // Writes a 1440-pixel-wide copy into the fixed folder E:\Img under the original file
-            // name; CopyTo and Save there fail if the folder is missing.
-            CompressImageTest(file.FullName, string.Format("E:\\Img\\{0}", file.Name), 90, 1024);
+            // Writes a 1440-pixel-wide copy into the Img folder under APPConst.UserTempPath, under
+            // the original file name.
+            string imgDir = System.IO.Path.Combine(APPConst.UserTempPath, "Img");
+            Directory.CreateDirectory(imgDir);
+            CompressImageTest(file.FullName, System.IO.Path.Combine(imgDir, file.Name), 90, 1024);
             return img;
         }
 
@@ -180,11 +182,21 @@ namespace UploadImg
         private void UpladImg()
         {
             long current = 0;
+            VM_ImgPage vmImg = VM_ImgPage.GetInstance();
+            APPConst.IS_UPOADIMG_FLG = true;
+            vmImg.MaxValue = RecordList.Count;
+            vmImg.Percent = 0;
             foreach (var item in RecordList)
             {
+                if (!APPConst.IS_UPOADIMG_FLG)
+                {
+                    break;
+                }
                 current = isResume(item.PhotoIdMD5);
                 UpLoadFile(item, 3, current);
+                vmImg.Percent++;
             }
+            APPConst.IS_UPOADIMG_FLG = false;
         }
 
         /// <summary>
@@ -432,7 +444,7 @@ namespace UploadImg
             ImageFormat tFormat = iSource.RawFormat;
             if (sfsc == true && firstFileInfo.Length < size * 1024)
             {
-                firstFileInfo.CopyTo(dFile);
+                firstFileInfo.CopyTo(dFile, true);
                 return true;
             }
             // Always scales to a width of 1440 pixels, keeping the aspect ratio: a 4000x3000

@@ -1,6 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Reflection;
+using System.Threading;
 using ServerStub;
 using UploadImg.Mode;
 using Xunit;
@@ -106,6 +109,56 @@ namespace UploadImg.Tests
             VM_ImgPage.GetInstance().GetWaterMarkInfoFromEvdevexSer();
             Assert.Equal(new[] { "se", "nw" }, APPConst.WaterMarkInfoList.Select(w => w.watermarkImgLocation));
             Assert.All(APPConst.WaterMarkInfoList, w => Assert.True(File.Exists(w.watermarkImgLocalPath)));
+        }
+
+        private static void LoadFolder(string dir)
+        {
+            typeof(VM_Main).GetField("Path", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(APPConst.MainVM, dir);
+            typeof(VM_Main).GetMethod("LoadMemberMember", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(APPConst.MainVM, null);
+        }
+
+        [Fact]
+        public void FolderLoad_ListsEveryPhotoUnderItsMd5_WritesCopies_AndLoadsAgain()
+        {
+            string dir = TestFiles.NewFolder();
+            string a = TestFiles.Photo(Path.Combine(dir, "load_a.png"), 20, 20);
+            Directory.CreateDirectory(Path.Combine(dir, "sub"));
+            string b = TestFiles.Photo(Path.Combine(dir, "sub", "load_b.png"), 20, 20);
+            APPConst.MainVM.RecordList.Clear();
+
+            LoadFolder(dir);
+            Assert.Equal(new[] { TestFiles.Md5(a), TestFiles.Md5(b) }, APPConst.MainVM.RecordList.Select(i => i.ImgName));
+            Assert.Equal(File.ReadAllBytes(b), File.ReadAllBytes(Path.Combine(APPConst.UserTempPath, "Img", "load_b.png")));
+
+            LoadFolder(dir);
+            Assert.Equal(4, APPConst.MainVM.RecordList.Count);
+        }
+
+        [Fact]
+        public void Upload_SendsEveryPhoto_ResumingWhereTheServerStopped()
+        {
+            string dir = TestFiles.NewFolder();
+            string a = TestFiles.Photo(Path.Combine(dir, "up_a.png"), 40, 40);
+            string b = TestFiles.Photo(Path.Combine(dir, "up_b.png"), 60, 60);
+            APPConst.MainVM.RecordList.Clear();
+            LoadFolder(dir);
+            byte[] bytesB = File.ReadAllBytes(b);
+            using (var client = new WebClient())
+                client.UploadData(string.Format("http://localhost:8000/UploadImg?name=up_b.png&id={0}&start=0&end=5000&length={1}",
+                    TestFiles.Md5(b), bytesB.Length), "POST", bytesB.Take(5000).ToArray());
+            VM_ImgPage page = VM_ImgPage.GetInstance();
+            page.resetVal(false);
+
+            APPConst.MainVM.UploadCmd.Execute(null);
+            for (int i = 0; i < 300 && (APPConst.IS_UPOADIMG_FLG || page.MaxValue == 0 || page.Percent < page.MaxValue); i++)
+                Thread.Sleep(100);
+
+            Assert.False(APPConst.IS_UPOADIMG_FLG);
+            Assert.Equal(2, page.MaxValue);
+            Assert.Equal(page.MaxValue, page.Percent);
+            Assert.All(APPConst.MainVM.RecordList, i => Assert.Equal("100/100", i.UploadProgress));
+            Assert.Equal(File.ReadAllBytes(a), File.ReadAllBytes(Path.Combine(stub.Folder, "uploads", "up_a.png")));
+            Assert.Equal(bytesB, File.ReadAllBytes(Path.Combine(stub.Folder, "uploads", "up_b.png")));
         }
     }
 }
