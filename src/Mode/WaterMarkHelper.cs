@@ -45,7 +45,7 @@ namespace UploadImg.Mode
                 width_init = big.Width * small.Height / small.Width;
 
                 // 底部区域 给下面2行绘图预留 切不超过 35% 最小占位符
-                width_init = big.Height * 0.35 < width_init ? width_init : big.Height * scale;
+                width_init = big.Height * 0.35 < width_init ? big.Height * scale : width_init;
                 // 根据 width_init 等比绘制高度
                 height_init = small.Width * width_init / small.Height;
 
