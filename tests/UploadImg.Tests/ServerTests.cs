@@ -99,7 +99,10 @@ namespace UploadImg.Tests
 
             Assert.True(CommonUtil.SaveFileFromUrl(target, url));
             Assert.Equal(exe, File.ReadAllBytes(target));
+            string log = Path.Combine(APPConst.UserTempPath, "Exception.log");
+            int logged = File.Exists(log) ? File.ReadAllText(log).Length : 0;
             Assert.False(CommonUtil.SaveFileFromUrl(target, APPConst.timerDownloadServer + "/missing.exe"));
+            Assert.Contains("404", File.ReadAllText(log).Substring(logged));
         }
 
         [Fact]
