@@ -18,14 +18,14 @@ namespace UploadImg.Tests
             return dir;
         }
 
-        public static string Photo(string path, int width, int height, ImageFormat format = null)
+        public static string Photo(string path, int width, int height)
         {
             using (var bitmap = new Bitmap(width, height))
             {
                 for (int x = 0; x < width; x++)
                     for (int y = 0; y < height; y++)
                         bitmap.SetPixel(x, y, Color.FromArgb(random.Next(256), random.Next(256), random.Next(256)));
-                bitmap.Save(path, format ?? ImageFormat.Png);
+                bitmap.Save(path, ImageFormat.Png);
             }
             return path;
         }
