@@ -23,7 +23,12 @@ namespace UploadImg
             return imgPageObj;
         }
 
-        private string buttonReturn = "返回任务";
+        private VM_ImgPage()
+        {
+            resetVal(false);
+        }
+
+        private string buttonReturn;
         /// <summary>
         /// 返回按钮的文字
         /// </summary>
@@ -33,7 +38,7 @@ namespace UploadImg
             set { buttonReturn = value; OnPropertyChanged("ButtonReturn"); }
         }
 
-        private string buttonContent = "开始上传";
+        private string buttonContent;
         /// <summary>
         /// 上传按钮的文字
         /// </summary>
@@ -43,7 +48,7 @@ namespace UploadImg
             set { buttonContent = value; OnPropertyChanged("ButtonContent"); }
         }
 
-        private int maxValue = 0;
+        private int maxValue;
         /// <summary>
         /// 要上传的照片数
         /// </summary>
@@ -53,7 +58,7 @@ namespace UploadImg
             set { maxValue = value; OnPropertyChanged("MaxValue"); }
         }
 
-        private int percent = 0;
+        private int percent;
         /// <summary>
         /// 已上传的照片数
         /// </summary>
