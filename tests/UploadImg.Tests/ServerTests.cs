@@ -41,7 +41,7 @@ namespace UploadImg.Tests
         }
 
         [Fact]
-        public void AlbumList_Photographer_GetsHisAlbumsWithEndTime()
+        public void AlbumList_Photographer_GetsHisAlbumsWithEndTime_NoServerGivesNone()
         {
             APPConst.userId = "101";
             APPConst.userType = "";
@@ -49,6 +49,18 @@ namespace UploadImg.Tests
             Assert.Equal(new[] { "1001", "1002" }, APPConst.TaskInfoList.Select(t => t.albumId));
             Assert.Equal("春季运动会", APPConst.TaskInfoList[0].albumName);
             Assert.Equal("2026-12-31 16:00:00", APPConst.TaskInfoList[0].EndTime);
+
+            string server = APPConst.photoLoginServer;
+            APPConst.photoLoginServer = "http://localhost:1";
+            try
+            {
+                CommonUtil.QueryAlbumByCameraUserId("3");
+                Assert.Empty(APPConst.TaskInfoList);
+            }
+            finally
+            {
+                APPConst.photoLoginServer = server;
+            }
         }
 
         [Fact]
@@ -106,12 +118,24 @@ namespace UploadImg.Tests
         }
 
         [Fact]
-        public void WatermarkFetch_DownloadsTheAlbumsWatermarks()
+        public void WatermarkFetch_DownloadsTheAlbumsWatermarks_NoServerLeavesNone()
         {
             APPConst.CurTaskinfo = new VM_TaskInfo { albumId = "1001" };
             VM_ImgPage.GetInstance().GetWaterMarkInfoFromEvdevexSer();
             Assert.Equal(new[] { "se", "nw" }, APPConst.WaterMarkInfoList.Select(w => w.watermarkImgLocation));
             Assert.All(APPConst.WaterMarkInfoList, w => Assert.True(File.Exists(w.watermarkImgLocalPath)));
+
+            string server = APPConst.evdevexServer;
+            APPConst.evdevexServer = "http://localhost:1";
+            try
+            {
+                VM_ImgPage.GetInstance().GetWaterMarkInfoFromEvdevexSer();
+                Assert.Empty(APPConst.WaterMarkInfoList);
+            }
+            finally
+            {
+                APPConst.evdevexServer = server;
+            }
         }
 
         private static void LoadFolder(string dir)
@@ -162,6 +186,20 @@ namespace UploadImg.Tests
             Assert.All(APPConst.MainVM.RecordList, i => Assert.Equal("100/100", i.UploadProgress));
             Assert.Equal(File.ReadAllBytes(a), File.ReadAllBytes(Path.Combine(stub.Folder, "uploads", "up_a.png")));
             Assert.Equal(bytesB, File.ReadAllBytes(Path.Combine(stub.Folder, "uploads", "up_b.png")));
+        }
+
+        [Fact]
+        public void Upload_ChunkTheServerRefuses_FailsThatPhoto()
+        {
+            string dir = TestFiles.NewFolder();
+            TestFiles.Photo(Path.Combine(dir, "refused.png"), 60, 60);
+            APPConst.MainVM.RecordList.Clear();
+            LoadFolder(dir);
+            VM_ImgInfo img = APPConst.MainVM.RecordList[0];
+
+            Assert.Equal("错误", APPConst.MainVM.UpLoadFile(img, 3, 3072));
+            Assert.Equal("0/100 ", img.UploadProgress);
+            Assert.False(File.Exists(Path.Combine(stub.Folder, "uploads", "refused.png")));
         }
     }
 }
