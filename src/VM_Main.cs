@@ -13,6 +13,7 @@ using System.Drawing.Imaging;
 using System.Timers;
 using System.Security.Cryptography;
 using System.Xml;
+using UploadImg.Mode;
 
 namespace UploadImg
 {
@@ -102,7 +103,7 @@ namespace UploadImg
         /// <summary>
         /// Adds files from the chosen folder itself and then from every subfolder at any depth, so
         /// each file is added once; calling again adds a second copy of files already listed. Any
-        /// error stops the scan with no message, keeping only the files added so far.
+        /// error stops the scan, keeping only the files added so far, and goes to the exception log.
         /// </summary>
         private void LoadMemberMember()
         {
@@ -128,7 +129,7 @@ namespace UploadImg
             }
             catch (Exception ex)
             {
-
+                LogUtil.writeExceptionLog(ex);
             }
         }
         /// <summary>
@@ -327,7 +328,14 @@ namespace UploadImg
 
         private void LoadMemberCallBack(IAsyncResult ar)
         {
-
+            try
+            {
+                ((AsyncHandler)((System.Runtime.Remoting.Messaging.AsyncResult)ar).AsyncDelegate).EndInvoke(ar);
+            }
+            catch (Exception ex)
+            {
+                LogUtil.writeExceptionLog(ex);
+            }
         }
         #region 压缩图片
         /// <summary>   

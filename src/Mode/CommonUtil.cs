@@ -140,8 +140,7 @@ namespace UploadImg.Mode
                 stream = response.GetResponseStream();
                 if (!response.ContentType.ToLower().StartsWith("text/"))
                 {
-                    SaveBinaryFile(response, FileName);
-                    responseLength = response.ContentLength;
+                    responseLength = SaveBinaryFile(response, FileName) ? new FileInfo(FileName).Length : 0;
                 }
             }
             catch (Exception ex)
@@ -286,7 +285,7 @@ namespace UploadImg.Mode
             {
                 double ee = double.Parse(s) / 1000;
 
-                DateTime time = DateTime.Parse("1970-01-01 00:00:00").AddSeconds(ee);
+                DateTime time = TimeZone.CurrentTimeZone.ToLocalTime(DateTime.Parse("1970-01-01 00:00:00")).AddSeconds(ee);
 
                 string shijian = time.ToString("yyyy-MM-dd HH:mm:ss");
                 Console.WriteLine("------------" + shijian);

@@ -158,7 +158,8 @@ namespace UploadImg.Tests
         [Fact]
         public void TimeConversions()
         {
-            Assert.Equal("2020-01-01 00:00:00", CommonUtil.GetDateFromMs("1577836800000"));
+            // a stamp made from a local time reads back as that local time (the tests run in UTC+8)
+            Assert.Equal("2020-01-01 08:00:00", CommonUtil.GetDateFromMs(CommonUtil.ConvertDateTimeInt("2020-01-01 08:00:00").ToString()));
             Assert.Equal("", CommonUtil.GetDateFromMs("abc"));
             Assert.Equal(1577836800000, CommonUtil.ConvertDateTimeInt("2020-01-01T00:00:00Z"));
             Assert.Equal(0, CommonUtil.ConvertDateTimeInt("not a date"));

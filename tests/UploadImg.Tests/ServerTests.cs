@@ -48,7 +48,7 @@ namespace UploadImg.Tests
             CommonUtil.QueryAlbumByCameraUserId("3");
             Assert.Equal(new[] { "1001", "1002" }, APPConst.TaskInfoList.Select(t => t.albumId));
             Assert.Equal("春季运动会", APPConst.TaskInfoList[0].albumName);
-            Assert.Equal("2026-12-31 16:00:00", APPConst.TaskInfoList[0].EndTime);
+            Assert.Equal(DateTimeOffset.FromUnixTimeMilliseconds(1798732800000).LocalDateTime.ToString("yyyy-MM-dd HH:mm:ss"), APPConst.TaskInfoList[0].EndTime);
 
             string server = APPConst.photoLoginServer;
             APPConst.photoLoginServer = "http://localhost:1";
@@ -101,8 +101,14 @@ namespace UploadImg.Tests
             }
         }
 
+        private static string Logged()
+        {
+            string log = Path.Combine(APPConst.UserTempPath, "Exception.log");
+            return File.Exists(log) ? File.ReadAllText(log) : "";
+        }
+
         [Fact]
-        public void UpdaterDownload_SavesTheBytes_MissingFileGivesFalse()
+        public void UpdaterDownload_SavesTheBytes_AlsoWithoutLength_MissingFileGivesFalse()
         {
             byte[] exe = Enumerable.Range(0, 5000).Select(i => (byte)i).ToArray();
             File.WriteAllBytes(Path.Combine(stub.Folder, "downloads", APPConst.AutoUploadImgExe), exe);
@@ -111,10 +117,31 @@ namespace UploadImg.Tests
 
             Assert.True(CommonUtil.SaveFileFromUrl(target, url));
             Assert.Equal(exe, File.ReadAllBytes(target));
-            string log = Path.Combine(APPConst.UserTempPath, "Exception.log");
-            int logged = File.Exists(log) ? File.ReadAllText(log).Length : 0;
+            int logged = Logged().Length;
             Assert.False(CommonUtil.SaveFileFromUrl(target, APPConst.timerDownloadServer + "/missing.exe"));
-            Assert.Contains("404", File.ReadAllText(log).Substring(logged));
+            Assert.Contains("404", Logged().Substring(logged));
+
+            // a server that sends the file in chunks, with no content length
+            var chunked = new HttpListener();
+            chunked.Prefixes.Add("http://localhost:8001/");
+            chunked.Start();
+            chunked.BeginGetContext(ar =>
+            {
+                HttpListenerResponse response = chunked.EndGetContext(ar).Response;
+                response.SendChunked = true;
+                response.ContentType = "application/octet-stream";
+                response.OutputStream.Write(exe, 0, exe.Length);
+                response.Close();
+            }, null);
+            try
+            {
+                Assert.True(CommonUtil.SaveFileFromUrl(target, "http://localhost:8001/" + APPConst.AutoUploadImgExe));
+            }
+            finally
+            {
+                chunked.Stop();
+            }
+            Assert.Equal(exe, File.ReadAllBytes(target));
         }
 
         [Fact]
@@ -159,6 +186,12 @@ namespace UploadImg.Tests
 
             LoadFolder(dir);
             Assert.Equal(4, APPConst.MainVM.RecordList.Count);
+
+            string notPhotos = TestFiles.NewFolder();
+            File.WriteAllText(Path.Combine(notPhotos, "notes.txt"), "not a photo");
+            int logged = Logged().Length;
+            LoadFolder(notPhotos);
+            Assert.Contains("LoadMemberMember", Logged().Substring(logged));
         }
 
         [Fact]
@@ -189,7 +222,7 @@ namespace UploadImg.Tests
         }
 
         [Fact]
-        public void Upload_ChunkTheServerRefuses_FailsThatPhoto()
+        public void Upload_ChunkTheServerRefuses_FailsThatPhoto_MissingPhotoIsLogged()
         {
             string dir = TestFiles.NewFolder();
             TestFiles.Photo(Path.Combine(dir, "refused.png"), 60, 60);
@@ -200,6 +233,14 @@ namespace UploadImg.Tests
             Assert.Equal("错误", APPConst.MainVM.UpLoadFile(img, 3, 3072));
             Assert.Equal("0/100 ", img.UploadProgress);
             Assert.False(File.Exists(Path.Combine(stub.Folder, "uploads", "refused.png")));
+
+            // a photo removed after loading: the upload's error reaches the exception log
+            File.Delete(img.ImgPath);
+            int logged = Logged().Length;
+            APPConst.MainVM.UploadCmd.Execute(null);
+            for (int i = 0; i < 100 && !Logged().Substring(logged).Contains("UpladImg"); i++)
+                Thread.Sleep(100);
+            Assert.Contains("FileNotFoundException", Logged().Substring(logged));
         }
     }
 }
