@@ -49,9 +49,9 @@ namespace UploadImg
 
         private void ThreadShowMsg()
         {
+            Thread.Sleep(1000);
             Application.Current.Dispatcher.Invoke((Action)(() =>
             {
-                Thread.Sleep(1000);
                 MsgPage msgPage = new MsgPage();
                 msgPage.initShowMsg("没有可用的相册列表，请联系管理员创建！",3000);
                 msgPage.ShowDialog();

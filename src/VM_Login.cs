@@ -302,7 +302,7 @@ namespace UploadImg
                 else
                 {
                     string pw_code = UrlEncode(PW);
-                    request = string.Format("{0}/registerInfo/uploadImageLogin?callPhone={1}&password={2}&type={3}", APPConst.evdevexServer, UserID, pw_code, SelectedUserType.UserType);
+                    request = string.Format("{0}/registerInfo/uploadImageLogin?callPhone={1}&password={2}&type={3}", APPConst.evdevexServer, UrlEncode(UserID), pw_code, SelectedUserType.UserType);
                     // The encoded password is masked before the request URL is written to the
                     // console.
                     System.Console.WriteLine(request.Replace("password=" + pw_code, "password=******"));

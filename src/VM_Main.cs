@@ -187,7 +187,7 @@ namespace UploadImg
             APPConst.IS_UPOADIMG_FLG = true;
             vmImg.MaxValue = RecordList.Count;
             vmImg.Percent = 0;
-            foreach (var item in RecordList)
+            foreach (var item in new System.Collections.Generic.List<VM_ImgInfo>(RecordList))
             {
                 if (!APPConst.IS_UPOADIMG_FLG)
                 {
@@ -263,7 +263,7 @@ namespace UploadImg
                         }
                         string url =
                             String.Format("http://localhost:8000/UploadImg?name={0}&id={1}&start={2}&end={3}&length={4}",
-                                fileName, FileID, cruuent,end,fileSize);
+                                Uri.EscapeDataString(fileName), FileID, cruuent,end,fileSize);
                         byte[] response = client.UploadData(url, "POST", FileContent);
                         // The server reply is XML whose inner text is compared with "Failed"; any
                         // other text counts as success.
@@ -272,6 +272,8 @@ namespace UploadImg
                         {
                             result = ret;
                             ImgInfo.UploadStatus = false;
+                            br.Close();
+                            fileStream.Close();
                             return "错误";
                         }
                         else
@@ -356,6 +358,7 @@ namespace UploadImg
             if (sfsc == true && firstFileInfo.Length < size * 1024)
             {
                 firstFileInfo.CopyTo(dFile);
+                iSource.Dispose();
                 return true;
             }
             //宽,高压缩比  
@@ -453,6 +456,7 @@ namespace UploadImg
             if (sfsc == true && firstFileInfo.Length < size * 1024)
             {
                 firstFileInfo.CopyTo(dFile, true);
+                iSource.Dispose();
                 return true;
             }
             // Always scales to a width of 1440 pixels, keeping the aspect ratio: a 4000x3000

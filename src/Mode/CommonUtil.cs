@@ -148,6 +148,10 @@ namespace UploadImg.Mode
                 responseLength = 0;
                 LogUtil.writeExceptionLog(ex);
             }
+            finally
+            {
+                if (response != null) response.Close();
+            }
             if (responseLength <= 0)
                 return false;
             else
@@ -158,11 +162,12 @@ namespace UploadImg.Mode
         {
             bool Value = true;
             byte[] buffer = new byte[1024];
+            Stream outStream = null;
             try
             {
                 if (File.Exists(FileName))
                     File.Delete(FileName);
-                Stream outStream = System.IO.File.Create(FileName);
+                outStream = System.IO.File.Create(FileName);
                 Stream inStream = response.GetResponseStream();
                 int l;
                 do
@@ -178,6 +183,10 @@ namespace UploadImg.Mode
             catch
             {
                 Value = false;
+            }
+            finally
+            {
+                if (outStream != null) outStream.Close();
             }
             return Value;
         }

@@ -140,12 +140,13 @@ namespace UploadImg.Mode
                 lock (lockObj)
                 {
                     sqliteDataAdapter = new SQLiteDataAdapter(cmd);
+                    sqliteDataAdapter.Fill(ds);
                 }
-                sqliteDataAdapter.Fill(ds);
                 result = ds.Tables[0];
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                LogUtil.writeExceptionLog(ex);
                 result = null;
             }
             return result;
@@ -172,8 +173,8 @@ namespace UploadImg.Mode
             lock (lockObj)
             {
                 sqliteDataAdapter = new SQLiteDataAdapter(cmd);
+                sqliteDataAdapter.Fill(ds);
             }
-            sqliteDataAdapter.Fill(ds);
             return ds.Tables[0];
         }
     }

@@ -221,7 +221,8 @@ namespace UploadImg.Mode
                         var path = info.watermarkImgLocalPath;
                         var location = info.watermarkImgLocation;
 
-                        int opcity = 100;
+                        int opcity;
+                        if (!int.TryParse(info.watermarkImgOpacity, out opcity)) opcity = 100;
 
                         Rectangle rect = new Rectangle(padding, padding, img_origin.Width - padding * 2, img_origin.Height - padding * 2);
 
@@ -259,9 +260,9 @@ namespace UploadImg.Mode
                 img_destiny.Save(destPath, format);
                 save_result = true;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                
+                LogUtil.writeExceptionLog(ex);
             }
             finally
             {
