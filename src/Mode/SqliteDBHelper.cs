@@ -12,22 +12,25 @@ namespace UploadImg.Mode
 
         public static SQLiteConnection Connection {
             get {
-                string connStr = APPConst.DBConnectionStr;
-                if (connection == null)
+                lock (lockObj)
                 {
-                    connection = new SQLiteConnection(connStr);
-                    connection.Open();
+                    string connStr = APPConst.DBConnectionStr;
+                    if (connection == null)
+                    {
+                        connection = new SQLiteConnection(connStr);
+                        connection.Open();
+                    }
+                    else if (connection.State == System.Data.ConnectionState.Closed)
+                    {
+                        connection.Open();
+                    }
+                    else if (connection.State == System.Data.ConnectionState.Broken)
+                    {
+                        connection.Close();
+                        connection.Open();
+                    }
+                    return connection;
                 }
-                else if (connection.State == System.Data.ConnectionState.Closed)
-                {
-                    connection.Open();
-                }
-                else if (connection.State == System.Data.ConnectionState.Broken)
-                {
-                    connection.Close();
-                    connection.Open();
-                }
-                return connection;
             }
         }
 
