@@ -96,7 +96,7 @@ namespace UploadImg
                 return;
             }
             Path = fbd.SelectedPath;
-            LoadMemberMember();
+            LoadFolderImages();
 
         }
 
@@ -105,7 +105,7 @@ namespace UploadImg
         /// each file is added once; calling again adds a second copy of files already listed. Any
         /// error stops the scan, keeping only the files added so far, and goes to the exception log.
         /// </summary>
-        private void LoadMemberMember()
+        private void LoadFolderImages()
         {
             try
             {
@@ -113,7 +113,7 @@ namespace UploadImg
                 FileInfo[] files = dif.GetFiles("*.*", SearchOption.TopDirectoryOnly);
                 foreach (var file in files)
                 {
-                    RecordList.Add(GetImginfo(file));
+                    RecordList.Add(GetImgInfo(file));
                 }
 
 
@@ -123,7 +123,7 @@ namespace UploadImg
                     FileInfo[] files1 = di.GetFiles("*.*", SearchOption.AllDirectories);
                     foreach (var f in files1)
                     {
-                        RecordList.Add(GetImginfo(f));
+                        RecordList.Add(GetImgInfo(f));
                     }
                 }
             }
@@ -136,7 +136,7 @@ namespace UploadImg
         /// The MD5 of the file content becomes both the ID and the display name, so two identical
         /// files get the same ID.
         /// </summary>
-        private VM_ImgInfo GetImginfo(FileInfo file)
+        private VM_ImgInfo GetImgInfo(FileInfo file)
         {
             VM_ImgInfo img = new VM_ImgInfo();
             img.ImgName = file.Name;
@@ -152,7 +152,7 @@ namespace UploadImg
             // the original file name.
             string imgDir = System.IO.Path.Combine(APPConst.UserTempPath, "Img");
             Directory.CreateDirectory(imgDir);
-            CompressImageTest(file.FullName, System.IO.Path.Combine(imgDir, file.Name), 90, 1024);
+            CompressImageTo1440Wide(file.FullName, System.IO.Path.Combine(imgDir, file.Name), 90, 1024);
             return img;
         }
 
@@ -171,8 +171,8 @@ namespace UploadImg
 
         public void UploadMethod(object arg)
         {
-            AsyncHandler handler = new AsyncHandler(UpladImg);
-            handler.BeginInvoke(new AsyncCallback(LoadMemberCallBack), arg);
+            AsyncHandler handler = new AsyncHandler(UploadImages);
+            handler.BeginInvoke(new AsyncCallback(UploadCallBack), arg);
 
         }
 
@@ -180,7 +180,7 @@ namespace UploadImg
         /// Uploads one after another in list order, each resuming from the offset the server
         /// reports for that file's MD5, with 3 KB chunks.
         /// </summary>
-        private void UpladImg()
+        private void UploadImages()
         {
             long current = 0;
             VM_ImgPage vmImg = VM_ImgPage.GetInstance();
@@ -193,7 +193,7 @@ namespace UploadImg
                 {
                     break;
                 }
-                current = isResume(item.PhotoIdMD5);
+                current = GetResumeOffset(item.PhotoIdMD5);
                 UpLoadFile(item, 3, current);
                 vmImg.Percent++;
             }
@@ -204,7 +204,7 @@ namespace UploadImg
         /// 续传：返回上传进度的当前大小
         /// </summary>
         /// <returns></returns>
-        private long isResume(string md5str)
+        private long GetResumeOffset(string md5str)
         {
             WebClient client = new WebClient();
             string url = "http://localhost:8000/GetUplaodStatus?md5String=" + md5str;
@@ -219,7 +219,7 @@ namespace UploadImg
         }
 
         //开始上传图片 
-        public string UpLoadFile(VM_ImgInfo ImgInfo, int byteCount, long cruuent)
+        public string UpLoadFile(VM_ImgInfo ImgInfo, int byteCount, long current)
         {
             string filePath = ImgInfo.ImgPath;
             byteCount = byteCount * 1024;
@@ -233,21 +233,21 @@ namespace UploadImg
             string fileName = filePath.Substring(filePath.LastIndexOf('\\') + 1);
             try
             {
-                if (cruuent > 0)
+                if (current > 0)
                 {
                     // Seeking from Current works as an absolute offset only because the stream was
                     // just opened at position 0.
-                    fileStream.Seek(cruuent, System.IO.SeekOrigin.Current); //把内容读取都流里，方便断点续传
+                    fileStream.Seek(current, System.IO.SeekOrigin.Current); //把内容读取都流里，方便断点续传
                 }
-                // With <= the loop also runs when cruuent equals fileSize, so a file that divides
+                // With <= the loop also runs when current equals fileSize, so a file that divides
                 // evenly into chunks ends with a zero-length POST.
-                while (cruuent <= fileSize) //上传
+                while (current <= fileSize) //上传
                 {
                     byte[] FileContent;
-                    if ((cruuent + byteCount) > fileSize)
+                    if ((current + byteCount) > fileSize)
                     {
-                        FileContent = new byte[Convert.ToInt64(fileSize - cruuent)];
-                        br.Read(FileContent, 0, Convert.ToInt32(fileSize - cruuent)); //发送最后的小于byteCount大小的包
+                        FileContent = new byte[fileSize - current];
+                        br.Read(FileContent, 0, Convert.ToInt32(fileSize - current)); //发送最后的小于byteCount大小的包
                     }
                     else
                     {
@@ -256,14 +256,14 @@ namespace UploadImg
                     }
                     try
                     {
-                        long end = cruuent + byteCount;
+                        long end = current + byteCount;
                         if (end > fileSize)
                         {
                             end = fileSize;
                         }
                         string url =
                             String.Format("http://localhost:8000/UploadImg?name={0}&id={1}&start={2}&end={3}&length={4}",
-                                Uri.EscapeDataString(fileName), FileID, cruuent,end,fileSize);
+                                Uri.EscapeDataString(fileName), FileID, current,end,fileSize);
                         byte[] response = client.UploadData(url, "POST", FileContent);
                         // The server reply is XML whose inner text is compared with "Failed"; any
                         // other text counts as success.
@@ -287,7 +287,7 @@ namespace UploadImg
                         result = ex.ToString();
                         break;
                     }
-                    cruuent = cruuent + byteCount;
+                    current = current + byteCount;
                 }
 
             }
@@ -323,12 +323,11 @@ namespace UploadImg
             // characters.
             string md5Str = BitConverter.ToString(md5Byte); //转换为字符串用于存储
             md5Str = md5Str.Replace("-", ""); // 替换“-”符号
-            string returnStr = md5Str;
-            return returnStr;
+            return md5Str;
         }
 
 
-        private void LoadMemberCallBack(IAsyncResult ar)
+        private void UploadCallBack(IAsyncResult ar)
         {
             try
             {
@@ -447,7 +446,7 @@ namespace UploadImg
             }
         }
 
-        public static bool CompressImageTest(string sFile, string dFile, int flag = 90, int size = 1024, bool sfsc = true)
+        public static bool CompressImageTo1440Wide(string sFile, string dFile, int flag = 90, int size = 1024, bool sfsc = true)
         {
             //如果是第一次调用，原始图像大小小于要压缩的大小，则直接复制文件，并且返回true  
             FileInfo firstFileInfo = new FileInfo(sFile);
@@ -497,7 +496,6 @@ namespace UploadImg
                 if (jpegICIinfo != null)
                 {
                     oBitmap.Save(dFile, jpegICIinfo, ep);//dFile是压缩后的新路径  
-                    FileInfo fi = new FileInfo(dFile);
                 }
                 else
                 {
@@ -538,8 +536,7 @@ namespace UploadImg
             XmlDocument xmldoc = new XmlDocument();
             xmldoc.XmlResolver = null;
             xmldoc.LoadXml(data);
-            string ret = xmldoc.InnerText;
-            return ret;
+            return xmldoc.InnerText;
         }
     }
 }

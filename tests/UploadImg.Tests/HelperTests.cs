@@ -80,10 +80,10 @@ namespace UploadImg.Tests
         }
 
         [Fact]
-        public void CompressImageTest_Scales_To1440Wide_KeepingAspect()
+        public void CompressImageTo1440Wide_KeepsAspect()
         {
             string photo = TestFiles.Photo(Path.Combine(dir, "wide.png"), 300, 100), wide = Path.Combine(dir, "wide.jpg");
-            Assert.True(VM_Main.CompressImageTest(photo, wide, 90, 1));
+            Assert.True(VM_Main.CompressImageTo1440Wide(photo, wide, 90, 1));
             Assert.Equal(new Size(1440, 480), SizeOf(wide));
         }
 

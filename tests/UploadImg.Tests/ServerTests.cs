@@ -168,7 +168,7 @@ namespace UploadImg.Tests
         private static void LoadFolder(string dir)
         {
             typeof(VM_Main).GetField("Path", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(APPConst.MainVM, dir);
-            typeof(VM_Main).GetMethod("LoadMemberMember", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(APPConst.MainVM, null);
+            typeof(VM_Main).GetMethod("LoadFolderImages", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(APPConst.MainVM, null);
         }
 
         [Fact]
@@ -191,7 +191,7 @@ namespace UploadImg.Tests
             File.WriteAllText(Path.Combine(notPhotos, "notes.txt"), "not a photo");
             int logged = Logged().Length;
             LoadFolder(notPhotos);
-            Assert.Contains("LoadMemberMember", Logged().Substring(logged));
+            Assert.Contains("LoadFolderImages", Logged().Substring(logged));
         }
 
         [Fact]
@@ -238,7 +238,7 @@ namespace UploadImg.Tests
             File.Delete(img.ImgPath);
             int logged = Logged().Length;
             APPConst.MainVM.UploadCmd.Execute(null);
-            for (int i = 0; i < 100 && !Logged().Substring(logged).Contains("UpladImg"); i++)
+            for (int i = 0; i < 100 && !Logged().Substring(logged).Contains("UploadImages"); i++)
                 Thread.Sleep(100);
             Assert.Contains("FileNotFoundException", Logged().Substring(logged));
         }
