@@ -46,7 +46,7 @@ namespace UploadImg
         public static List<VM_TaskInfo> TaskInfoList;
         public static VM_TaskInfo CurTaskinfo;
         public static List<WaterMarkImgInfo> WaterMarkInfoList = new List<WaterMarkImgInfo>();
-        public static bool IS_UPOADIMG_FLG = false;
+        public static bool IS_UPLOADIMG_FLG = false;
         public static VM_Main MainVM = new VM_Main();
         #endregion
 

@@ -54,7 +54,7 @@ namespace UploadImg
 
 
 
-        private void setLBLMesssage(string msg)
+        private void setLBLMessage(string msg)
         {
             this.LBL_Message.Text = msg;
             this.BTN_AUTO.Visibility = System.Windows.Visibility.Hidden;
@@ -72,7 +72,7 @@ namespace UploadImg
 
         private void BTN_AUTO_Click(object sender, RoutedEventArgs e)
         {
-            setLBLMesssage("处理中，请稍后...");
+            setLBLMessage("处理中，请稍后...");
             Thread t = new Thread(new ThreadStart(this.ThreadGetAutoUpload));        
             t.Start();
         }

@@ -37,19 +37,19 @@ namespace UploadImg
             VM_ImgPage vmImg = VM_ImgPage.GetInstance();
             
             //上传中的情况下，是否强制取消
-            if (APPConst.IS_UPOADIMG_FLG && vmImg.MaxValue != vmImg.Percent)
+            if (APPConst.IS_UPLOADIMG_FLG && vmImg.MaxValue != vmImg.Percent)
             {
-                APPConst.IS_UPOADIMG_FLG = false;
+                APPConst.IS_UPLOADIMG_FLG = false;
                 MessageBoxResult msgResult = MessageBox.Show("还未上传完成，确定要强制取消上传返回吗？", "消息提示", MessageBoxButton.OKCancel, MessageBoxImage.Question);
                 if (msgResult != MessageBoxResult.OK)
                 {
-                    APPConst.IS_UPOADIMG_FLG = true;
+                    APPConst.IS_UPLOADIMG_FLG = true;
                     return;
                 }
             
             }
             //暂停状态 直接退回
-            APPConst.IS_UPOADIMG_FLG = false;
+            APPConst.IS_UPLOADIMG_FLG = false;
             vmImg.ButtonContent = "开始上传";
             VM_Login USERINFO = VM_Login.GetInstance();
             string userType = "";

@@ -26,13 +26,13 @@ namespace UploadImg
         /// </summary>
         public static VM_Login GetInstance()
         {
-            if (settingObj == null)
+            if (loginObj == null)
             {
-                settingObj = new VM_Login();
+                loginObj = new VM_Login();
             }
-            return settingObj;
+            return loginObj;
         }
-        private static VM_Login settingObj;
+        private static VM_Login loginObj;
         #region 属性定义
         private string userNameTip = "手机号：";
         /// <summary>
@@ -408,14 +408,14 @@ namespace UploadImg
         public void GetValidateCodeMethod(object arg)
         {
             CodeBtnIsEnabled = "False";
-            Thread t = new Thread(ThreadCodeBtnEnalbed);
+            Thread t = new Thread(ThreadCodeBtnEnabled);
             t.Start();
             ErrorMessage = "正在发送验证码，请等待....";
             AsyncHandler handler = new AsyncHandler(GetValidateCode);
             handler.BeginInvoke(null, null);
         }
 
-        private void ThreadCodeBtnEnalbed()
+        private void ThreadCodeBtnEnabled()
         {
             // Holds a dedicated thread asleep for the whole 30 second cooldown.
             Thread.Sleep(30000);

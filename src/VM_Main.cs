@@ -184,12 +184,12 @@ namespace UploadImg
         {
             long current = 0;
             VM_ImgPage vmImg = VM_ImgPage.GetInstance();
-            APPConst.IS_UPOADIMG_FLG = true;
+            APPConst.IS_UPLOADIMG_FLG = true;
             vmImg.MaxValue = RecordList.Count;
             vmImg.Percent = 0;
             foreach (var item in new System.Collections.Generic.List<VM_ImgInfo>(RecordList))
             {
-                if (!APPConst.IS_UPOADIMG_FLG)
+                if (!APPConst.IS_UPLOADIMG_FLG)
                 {
                     break;
                 }
@@ -197,7 +197,7 @@ namespace UploadImg
                 UpLoadFile(item, 3, current);
                 vmImg.Percent++;
             }
-            APPConst.IS_UPOADIMG_FLG = false;
+            APPConst.IS_UPLOADIMG_FLG = false;
         }
 
         /// <summary>

@@ -210,10 +210,10 @@ namespace UploadImg.Tests
             page.resetVal(false);
 
             APPConst.MainVM.UploadCmd.Execute(null);
-            for (int i = 0; i < 300 && (APPConst.IS_UPOADIMG_FLG || page.MaxValue == 0 || page.Percent < page.MaxValue); i++)
+            for (int i = 0; i < 300 && (APPConst.IS_UPLOADIMG_FLG || page.MaxValue == 0 || page.Percent < page.MaxValue); i++)
                 Thread.Sleep(100);
 
-            Assert.False(APPConst.IS_UPOADIMG_FLG);
+            Assert.False(APPConst.IS_UPLOADIMG_FLG);
             Assert.Equal(2, page.MaxValue);
             Assert.Equal(page.MaxValue, page.Percent);
             Assert.All(APPConst.MainVM.RecordList, i => Assert.Equal("100/100", i.UploadProgress));
