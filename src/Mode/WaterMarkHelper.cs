@@ -16,7 +16,7 @@ namespace UploadImg.Mode
         /// 水印出现的位置 九宫格
         /// </param>
         /// <returns></returns>
-        public static Rectangle GetRectangleByPostion(Rectangle big,Rectangle small, string pos)
+        public static Rectangle GetRectangleByPosition(Rectangle big,Rectangle small, string pos)
         {
             bool isLandscape = big.Width >= big.Height;
             var scale = 0.12;
@@ -37,36 +37,36 @@ namespace UploadImg.Mode
             }
 
             // 先根据宽度等比例计算出要绘制的 水印图片的宽高 width_init 和 height_init
-            double width_init = big.Height * scale;
-            double height_init = small.Width * width_init / small.Height;
+            double height_init = big.Height * scale;
+            double width_init = small.Width * height_init / small.Height;
 
             if (pos == "south")
             {
-                width_init = big.Width * small.Height / small.Width;
+                height_init = big.Width * small.Height / small.Width;
 
                 // 底部区域 给下面2行绘图预留 切不超过 35% 最小占位符
-                width_init = big.Height * 0.35 < width_init ? big.Height * scale : width_init;
-                // 根据 width_init 等比绘制高度
-                height_init = small.Width * width_init / small.Height;
+                height_init = big.Height * 0.35 < height_init ? big.Height * scale : height_init;
+                // 根据 height_init 等比绘制宽度
+                width_init = small.Width * height_init / small.Height;
 
                 //如果是 纵向放置的照片，则重头计算
                 if (false == isLandscape
                     //如果尺寸小于 10个像素 则不需要缩放
-                    && big.Width - height_init <= 10
+                    && big.Width - width_init <= 10
                     //当缩放尺寸 小于原始图片的 10% 的时候 则需要进行 尺寸上的缩放
-                    && big.Height * 0.1 > width_init
+                    && big.Height * 0.1 > height_init
                     )
                 {
-                    width_init = big.Height * 0.1;
-                    height_init = small.Width * width_init / small.Height;
+                    height_init = big.Height * 0.1;
+                    width_init = small.Width * height_init / small.Height;
                 }
             }
 
-            int width = (int)width_init;
             int height = (int)height_init;
+            int width = (int)width_init;
             //至此宽高搞定了
-            small.Width = height;
-            small.Height = width;
+            small.Width = width;
+            small.Height = height;
 
             Rectangle rect = small;
 
@@ -80,49 +80,49 @@ namespace UploadImg.Mode
                     break;
                 case "north":
                     {
-                        rect.X = big.Width >= height ? (big.Width - height) / 2 : 0;
+                        rect.X = big.Width >= width ? (big.Width - width) / 2 : 0;
                         rect.Y = 0;
                     }
                     break;
                 case "ne":
                     {
-                        rect.X = big.Width - height;
+                        rect.X = big.Width - width;
                         rect.Y = 0;
                     }
                     break;
                 case "west":
                     {
                         rect.X = 0;
-                        rect.Y = (big.Height - width) / 2;
+                        rect.Y = (big.Height - height) / 2;
                     }
                     break;
                 case "east":
                     {
-                        rect.X = big.Width - height;
-                        rect.Y = (big.Height - width) / 2;
+                        rect.X = big.Width - width;
+                        rect.Y = (big.Height - height) / 2;
                     }
                     break;
                 case "sw":
                     {
                         rect.X = 0;
-                        rect.Y = big.Height - width;
+                        rect.Y = big.Height - height;
                     }
                     break;
                 case "south":
                     {
-                        rect.X = (big.Width - height) / 2;
-                        rect.Y = big.Height - width ;
+                        rect.X = (big.Width - width) / 2;
+                        rect.Y = big.Height - height ;
                     }
                     break;
                 case "se":
                     {
-                        rect.X = big.Width - height;
-                        rect.Y = big.Height - width;
+                        rect.X = big.Width - width;
+                        rect.Y = big.Height - height;
                     }
                     break;
                 default:
-                    rect.X = big.Width >= height ? (big.Width - height) / 2 : 0;
-                    rect.Y = (big.Height - width) / 2;
+                    rect.X = big.Width >= width ? (big.Width - width) / 2 : 0;
+                    rect.Y = (big.Height - height) / 2;
                     break;
             }
 
@@ -134,13 +134,13 @@ namespace UploadImg.Mode
         /// <summary>
         /// 设置透明图片
         /// </summary>
-        /// <param name="opcity">
+        /// <param name="opacity">
         /// 透明度
         /// </param>
         /// <returns></returns>
-        public static ImageAttributes GetAlphaImgAttr(int opcity)
+        public static ImageAttributes GetAlphaImgAttr(int opacity)
         {
-            if (opcity < 0 || opcity > 100)
+            if (opacity < 0 || opacity > 100)
             {
                 throw new ArgumentOutOfRangeException("opcity 值为 0~100");
             }
@@ -151,7 +151,7 @@ namespace UploadImg.Mode
                     new float[]{1,0,0,0,0},
                     new float[]{0,1,0,0,0},
                     new float[]{0,0,1,0,0},
-                    new float[]{0,0,0,(float)opcity/100,0},
+                    new float[]{0,0,0,(float)opacity/100,0},
                     new float[]{0,0,0,0,1}
                 };
 
@@ -193,7 +193,7 @@ namespace UploadImg.Mode
             //水印图片信息
             Image img_wm = null;
             //创建的位图
-            Image img_destiny = null;
+            Image img_dest = null;
             //绘图工具
             Graphics graphics = null;
 
@@ -203,12 +203,12 @@ namespace UploadImg.Mode
 
                 var format = img_origin.RawFormat;
 
-                img_destiny = new Bitmap(img_origin);
+                img_dest = new Bitmap(img_origin);
 
-                graphics = Graphics.FromImage(img_destiny);
+                graphics = Graphics.FromImage(img_dest);
 
                 graphics.DrawImage(img_origin
-                                    , new Rectangle(0, 0, img_destiny.Width, img_destiny.Height)
+                                    , new Rectangle(0, 0, img_dest.Width, img_dest.Height)
                                     , new Rectangle(0, 0, img_origin.Width, img_origin.Height)
                                     , GraphicsUnit.Pixel
                                 );
@@ -221,8 +221,8 @@ namespace UploadImg.Mode
                         var path = info.watermarkImgLocalPath;
                         var location = info.watermarkImgLocation;
 
-                        int opcity;
-                        if (!int.TryParse(info.watermarkImgOpacity, out opcity)) opcity = 100;
+                        int opacity;
+                        if (!int.TryParse(info.watermarkImgOpacity, out opacity)) opacity = 100;
 
                         Rectangle rect = new Rectangle(padding, padding, img_origin.Width - padding * 2, img_origin.Height - padding * 2);
 
@@ -232,9 +232,9 @@ namespace UploadImg.Mode
                         //按9宫格计算图片放置的位置
                         Rectangle rect_wm = new Rectangle(0, 0, img_wm.Width, img_wm.Height);
 
-                        Rectangle des_wm = GetRectangleByPostion(rect, rect_wm, location);
+                        Rectangle des_wm = GetRectangleByPosition(rect, rect_wm, location);
 
-                        if (opcity == 100)
+                        if (opacity == 100)
                         {
                             graphics.DrawImage(img_wm, des_wm
                                 , rect_wm, GraphicsUnit.Pixel);
@@ -242,7 +242,7 @@ namespace UploadImg.Mode
                         else
                         {
                             //设置透明度
-                            ImageAttributes attributes = GetAlphaImgAttr(opcity);
+                            ImageAttributes attributes = GetAlphaImgAttr(opacity);
 
                             //指定透明区域的大小
                             graphics.DrawImage(img_wm, des_wm
@@ -257,7 +257,7 @@ namespace UploadImg.Mode
                     img_origin.Dispose();
                 }
 
-                img_destiny.Save(destPath, format);
+                img_dest.Save(destPath, format);
                 save_result = true;
             }
             catch (Exception ex)
@@ -268,7 +268,7 @@ namespace UploadImg.Mode
             {
                 //关闭资源
                 if (img_origin != null) img_origin.Dispose();
-                if (img_destiny != null) img_destiny.Dispose();
+                if (img_dest != null) img_dest.Dispose();
                 if (graphics != null) graphics.Dispose();
                 if (img_wm != null) img_wm.Dispose();
             }

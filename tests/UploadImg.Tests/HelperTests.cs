@@ -59,7 +59,7 @@ namespace UploadImg.Tests
         public void GetRectangleByPostion_PlacesWatermark(string pos, bool landscape, int w, int h, int x, int y, int width, int height)
         {
             Rectangle big = landscape ? new Rectangle(10, 20, 400, 300) : new Rectangle(0, 0, 300, 400);
-            Assert.Equal(new Rectangle(x, y, width, height), WaterMarkHelper.GetRectangleByPostion(big, new Rectangle(0, 0, w, h), pos));
+            Assert.Equal(new Rectangle(x, y, width, height), WaterMarkHelper.GetRectangleByPosition(big, new Rectangle(0, 0, w, h), pos));
         }
 
         private static Size SizeOf(string path)
