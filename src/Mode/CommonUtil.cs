@@ -110,7 +110,7 @@ namespace UploadImg.Mode
                 String status = root["status"].ToString();
                 String hasNew = root["hasNew"].ToString();
 
-                if (status.ToString() == "0" && hasNew.ToString() == "1")
+                if (status == "0" && hasNew == "1")
                 {
                     JObject info = JObject.Parse(root["content"].ToString());
                     verurl = info["url"].ToString();
@@ -135,9 +135,7 @@ namespace UploadImg.Mode
                 File.Delete(FileName);
                 HttpWebRequest request = (HttpWebRequest)System.Net.WebRequest.Create(Url);
                 
-                Stream stream;
-                response = (WebResponse)request.GetResponse();
-                stream = response.GetResponseStream();
+                response = request.GetResponse();
                 if (!response.ContentType.ToLower().StartsWith("text/"))
                 {
                     responseLength = SaveBinaryFile(response, FileName) ? new FileInfo(FileName).Length : 0;
@@ -246,19 +244,19 @@ namespace UploadImg.Mode
                     return;
                 }
                 string strRet = HttpHandler.ReadURLContent(url, 20000);
-                JObject root2 = JObject.Parse(strRet);
-                JObject result = JObject.Parse(root2["result"].ToString());
+                JObject root = JObject.Parse(strRet);
+                JObject result = JObject.Parse(root["result"].ToString());
                 string content = result["content"].ToString();
 
                 //字段转换
                 String s1 = "is_write,album_level,camera_start_time,parent_album_id,task_start_time,is_leafnode,album_ali_oss_url,uplaodPhotoNum,watermark_stype,is_evdevex_logo,is_open,camera_status,camera_end_time,is_delete,album_size,album_id,album_photo_num,album_key,create_time,task_end_time,task_latest_upload_time,album_type,album_name,albumNamePath,rootAlbumName";
                 String s2 = "isWrite,albumLevel,cameraStartTime,parentAlbumId,taskStartTime,isLeafnode,albumAliOssUrl,uplaodPhotoNum,watermarkStype,isEvdevexLogo,isOpen,cameraStatus,cameraEndTime,isDelete,albumSize,albumId,albumPhotoNum,albumKey,createTime,taskEndTime,taskLatestUploadTime,albumType,albumName,albumNamePath,rootAlbumName";
-                String[] notyets = s1.Split(',');
-                String[] yets = s2.Split(',');
-                for (int i = 0; i < notyets.Length; i++)
+                String[] serverNames = s1.Split(',');
+                String[] modelNames = s2.Split(',');
+                for (int i = 0; i < serverNames.Length; i++)
                 {
                     //替换为需要的字段
-                    content = content.Replace("\"" + notyets[i] + "\"", "\"" + yets[i] + "\"");
+                    content = content.Replace("\"" + serverNames[i] + "\"", "\"" + modelNames[i] + "\"");
                 }
 
                 //初始化序列化器
@@ -292,13 +290,13 @@ namespace UploadImg.Mode
         {
             try
             {
-                double ee = double.Parse(s) / 1000;
+                double seconds = double.Parse(s) / 1000;
 
-                DateTime time = TimeZone.CurrentTimeZone.ToLocalTime(DateTime.Parse("1970-01-01 00:00:00")).AddSeconds(ee);
+                DateTime time = TimeZone.CurrentTimeZone.ToLocalTime(DateTime.Parse("1970-01-01 00:00:00")).AddSeconds(seconds);
 
-                string shijian = time.ToString("yyyy-MM-dd HH:mm:ss");
-                Console.WriteLine("------------" + shijian);
-                return shijian;
+                string timeText = time.ToString("yyyy-MM-dd HH:mm:ss");
+                Console.WriteLine("------------" + timeText);
+                return timeText;
             }
             catch
             {
