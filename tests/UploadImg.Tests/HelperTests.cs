@@ -56,7 +56,7 @@ namespace UploadImg.Tests
         [InlineData("south", false, 100, 50, 50, 300, 200, 100)]
         // a portrait photo's banner is at least 10% of its height
         [InlineData("south", false, 1000, 50, -250, 360, 800, 40)]
-        public void GetRectangleByPostion_PlacesWatermark(string pos, bool landscape, int w, int h, int x, int y, int width, int height)
+        public void GetRectangleByPosition_PlacesWatermark(string pos, bool landscape, int w, int h, int x, int y, int width, int height)
         {
             Rectangle big = landscape ? new Rectangle(10, 20, 400, 300) : new Rectangle(0, 0, 300, 400);
             Assert.Equal(new Rectangle(x, y, width, height), WaterMarkHelper.GetRectangleByPosition(big, new Rectangle(0, 0, w, h), pos));
